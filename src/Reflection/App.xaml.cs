@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Reflection
+{
+    public partial class App : Application
+    {
+    }
+}
