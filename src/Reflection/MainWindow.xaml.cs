@@ -229,6 +229,18 @@ namespace Reflection
             {
                 sx = Convert.ToDouble(spx.Text);
             }
+            if (spy.Text != "")
+            {
+                sy = Convert.ToDouble(spy.Text);
+            }
+            if (mpx.Text != "")
+            {
+                mx = Convert.ToDouble(mpx.Text);
+            }
+            if (mpy.Text != "")
+            {
+                my = Convert.ToDouble(mpy.Text);
+            }
             if (spxc.IsChecked == true)
             {
                 sx = width / 2;
@@ -243,18 +255,6 @@ namespace Reflection
             if (mpyc.IsChecked == true)
             {
                 my = length / 2;
-            }
-            if (spy.Text != "")
-            {
-                sy = Convert.ToDouble(spy.Text);
-            }
-            if (mpx.Text != "")
-            {
-                mx = Convert.ToDouble(mpx.Text);
-            }
-            if (mpy.Text != "")
-            {
-                my = Convert.ToDouble(mpy.Text);
             }
             if (absortbox.Text != "")
             {
@@ -284,7 +284,6 @@ namespace Reflection
 
             mindistance = standardistance / (count / 30.0);
 
-            BaseDistance = Distance2Point(sx, sy, mx, my);
             //
             // 放置空间内容
             //
@@ -303,6 +302,8 @@ namespace Reflection
             thick.Left = sx * room.Width / width + (mainregion.Width - room.Width) / 2 - speaker.Width / 2;
             thick.Top = sy * room.Height / length + (mainregion.Height - room.Height) / 2 - speaker.Height / 2;
             speaker.Margin = thick;
+
+            BaseDistance = Distance2Point(speaker.Margin.Left + speaker.Width / 2, speaker.Margin.Top + speaker.Height / 2, micro.Margin.Left + micro.Width / 2, micro.Margin.Top + micro.Height / 2);
 
             //
             // 画线开始
@@ -415,12 +416,12 @@ namespace Reflection
                     Line asd12 = all[i, times];
                     op *= (1 - absort);
 
-                    double labvarible = distance(mx, my, asd12.X2 - asd12.X1, asd12.Y2 - asd12.Y1, asd12.X1, asd12.Y1);
+                    double labvarible = distance(micro.Margin.Left + micro.Width / 2, micro.Margin.Top + micro.Height / 2, asd12.X2, asd12.Y2, asd12.X1, asd12.Y1);
 
                     if (labvarible < mindistance)
                     {
                         test = true;
-                        timer += Distance2Point(asd12.X2, asd12.Y2, mx, my);
+                        timer += Distance2Point(asd12.X2, asd12.Y2, micro.Margin.Left + micro.Width / 2, micro.Margin.Top + micro.Height / 2);
 
                         mi = 1 - labvarible / mindistance;
 
