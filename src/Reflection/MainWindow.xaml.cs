@@ -262,7 +262,7 @@ namespace Reflection
             }
             if (countbox.Text != "")
             {
-                count = Convert.ToInt32(countbox.Text);
+                count = (int)Convert.ToDouble(countbox.Text);
             }
 
             //
@@ -353,7 +353,7 @@ namespace Reflection
 
                 mainregion.Children.Add(all[i, timej]);
 
-                while (opaci > minremain)
+                while (opaci > minremain && timej < all.GetLength(1) - 1)
                 {
                     timej++;
 
