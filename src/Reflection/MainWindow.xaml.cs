@@ -46,12 +46,12 @@ namespace Reflection
                 Margin = new Thickness(x * room.Width / width + (mainregion.Width - room.Width) / 2 - circlesize / 2,
                                               y * room.Height / length + (mainregion.Height - room.Height) / 2 - circlesize / 2, 0, 0)
             };
-            double mol = opa * showmultiply;
-            if (mol > 1)
+            double opacity = opa * showmultiply;
+            if (opacity > 1)
             {
-                mol = 1;
+                opacity = 1;
             }
-            mycircle.Opacity = mol;
+            mycircle.Opacity = opacity;
             return mycircle;
 
         }
@@ -308,12 +308,12 @@ namespace Reflection
             //
             // 画线开始
             //
-            double cal = 2 * Math.PI / count;
+            double anglestep = 2 * Math.PI / count;
             lasttimei = count;
             for (int i = 0; i < count; i++)
             {
                 double opaci = 1;
-                Vector v = new Vector(Math.Cos(i * cal + offset), Math.Sin(i * cal + offset));
+                Vector v = new Vector(Math.Cos(i * anglestep + offset), Math.Sin(i * anglestep + offset));
                 
                 Point p = new Point(sx, sy);
                 Point p3 = new Point(0, 0);
@@ -401,42 +401,42 @@ namespace Reflection
                 int last = timej;
 
                 double timer = 0;
-                bool test = false;
+                bool hit = false;
                 double op = 1-absort;
 
-                double mi = 1;
+                double closeness = 1;
 
-                Line zxc = all[i, 0];
-                timer += Distance2Point(zxc.X1, zxc.Y1, zxc.X2, zxc.Y2);
+                Line firstsegment = all[i, 0];
+                timer += Distance2Point(firstsegment.X1, firstsegment.Y1, firstsegment.X2, firstsegment.Y2);
 
                 for (int times = 1; times < last+1; times++)
                 {
                     // first index is 1
 
-                    Line asd12 = all[i, times];
+                    Line segment = all[i, times];
                     op *= (1 - absort);
 
-                    double labvarible = distance(micro.Margin.Left + micro.Width / 2, micro.Margin.Top + micro.Height / 2, asd12.X2, asd12.Y2, asd12.X1, asd12.Y1);
+                    double microdistance = distance(micro.Margin.Left + micro.Width / 2, micro.Margin.Top + micro.Height / 2, segment.X2, segment.Y2, segment.X1, segment.Y1);
 
-                    if (labvarible < mindistance)
+                    if (microdistance < mindistance)
                     {
-                        test = true;
-                        timer += Distance2Point(asd12.X2, asd12.Y2, micro.Margin.Left + micro.Width / 2, micro.Margin.Top + micro.Height / 2);
+                        hit = true;
+                        timer += Distance2Point(segment.X2, segment.Y2, micro.Margin.Left + micro.Width / 2, micro.Margin.Top + micro.Height / 2);
 
-                        mi = 1 - labvarible / mindistance;
+                        closeness = 1 - microdistance / mindistance;
 
                         break;
                       
 
                     }
 
-                    timer += Distance2Point(asd12.X1, asd12.Y1, asd12.X2, asd12.Y2);
+                    timer += Distance2Point(segment.X1, segment.Y1, segment.X2, segment.Y2);
                    
                 }
 
-                if (test)
+                if (hit)
                 {
-                    timer = BaseDistance / timer * op*mi;
+                    timer = BaseDistance / timer * op*closeness;
                 }
                 else
                 {
@@ -481,10 +481,10 @@ namespace Reflection
             thick.Left = p.X - toadox.ActualWidth / 2;
             toadox.Margin = thick;
             toadoy.Content = (p.Y - (mainregion.Height - room.Height) / 2) * length / room.Height;
-            Thickness thayk = toadoy.Margin;
-            thayk.Top = p.Y - 12;
-            thayk.Left = -(toadoy.ActualWidth - 6) - 16;
-            toadoy.Margin = thayk;
+            Thickness thicky = toadoy.Margin;
+            thicky.Top = p.Y - 12;
+            thicky.Left = -(toadoy.ActualWidth - 6) - 16;
+            toadoy.Margin = thicky;
         }
     }
 }
