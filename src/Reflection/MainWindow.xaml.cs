@@ -289,8 +289,6 @@ namespace Reflection
             //
 
             Thickness thick = room.Margin;
-            thick.Left = 0;
-            thick.Top = 0;
             thick.Left = (mainregion.Width - room.Width) / 2;
             thick.Top = (mainregion.Height - room.Height) / 2;
             room.Margin = thick;
@@ -365,7 +363,6 @@ namespace Reflection
                     dis2 = (length - p.Y) / v.Y;
                     dis3 = (0 - p.X) / v.X;
                     dis4 = (width - p.X) / v.X;
-                    p3 = new Point(0, 0);
 
                     if (dis1 > 0 && (p.X + dis1 * v.X) > 0 && (p.X + dis1 * v.X) < width)
                     {
